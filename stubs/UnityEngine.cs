@@ -59,7 +59,6 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var component = (Component)Activator.CreateInstance(type);
-            component.name = name;
             component.gameObject = this;
             components.Add(component);
             return component;
