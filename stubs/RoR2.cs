@@ -31,14 +31,15 @@ namespace RoR2
                 child.AddComponent<Renderer>();
             }
             // Skins come from the game's assets, whose fields are set before their Awake runs.
-            model.AddComponent<ModelSkinController>().skins = new[]
+            var skinController = model.AddComponent<ModelSkinController>();
+            skinController.skins = new[]
             {
                 new SkinDef { name = "skinCommandoDefault", nameToken = "COMMANDO_DEFAULT_SKIN_NAME", rootObject = model },
                 new SkinDef { name = "skinCommandoAlt", nameToken = "COMMANDO_ALT_SKIN_NAME", rootObject = model }
             };
 
             BodyCatalog.bodyPrefabs = new[] { body };
-            BodyCatalog.skins = new[] { model.GetComponent<ModelSkinController>().skins };
+            BodyCatalog.skins = new[] { skinController.skins };
             BodyCatalog.availability = new ResourceAvailability();
         }
     }
