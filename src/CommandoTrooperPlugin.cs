@@ -26,7 +26,7 @@ namespace CommandoTrooper
         private static readonly List<Material> materialsWithRoRShader = new List<Material>();
 
         public static ConfigEntry<int> setWeapon { get; set; } = null!;
-        public static ConfigEntry<int> setThing { get; set; } = null!;
+        public static ConfigEntry<int> setBonusSkin { get; set; } = null!;
         
         internal static CommandoTrooperPlugin Instance { get; private set; } = null!;
         internal static ManualLogSource InstanceLogger { get; private set; } = null!;
@@ -58,7 +58,7 @@ namespace CommandoTrooper
             // 1 is DC-15M, 2 is Westar 35, 3 is M6D and 4 is MPSWF. These values must stay in step
             // with the checks in BodyCatalogInit.
             setWeapon = Config.Bind("Set Weapon", "Pick a Weapon", 1, "1) DC-15M / 2) Westar 35 / 3) M6D / 4) MPSWF");
-            setThing = Config.Bind("thing", "does a thing", 0, "0 / 1");
+            setBonusSkin = Config.Bind("thing", "does a thing", 0, "0 / 1");
             Instance = this;
             InstanceLogger = Logger;
         }
@@ -132,15 +132,15 @@ namespace CommandoTrooper
             // Each weapon value adds exactly one base skin. A value outside 1 to 4 adds no skin at
             // all.
             if(setWeapon.Value == 1)      { AddCommandoBodyCommandoTrooperEliteSkinDefinition_DC15MSkin(); }
-            // The bonus skin is added on top of the base skin, never on its own. Any setThing
+            // The bonus skin is added on top of the base skin, never on its own. Any setBonusSkin
             // value other than 1 leaves it out.
-            if(setWeapon.Value == 1 && setThing.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_DC15MSkin(); }
+            if(setWeapon.Value == 1 && setBonusSkin.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_DC15MSkin(); }
             if(setWeapon.Value == 2)      { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Westar35Skin(); }
-            if(setWeapon.Value == 2 && setThing.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_Westar35Skin(); }
+            if(setWeapon.Value == 2 && setBonusSkin.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_Westar35Skin(); }
             if(setWeapon.Value == 3)      { AddCommandoBodyCommandoTrooperEliteSkinDefinition_M6DSkin(); }
-            if(setWeapon.Value == 3 && setThing.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_M6DSkin(); }
+            if(setWeapon.Value == 3 && setBonusSkin.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_M6DSkin(); }
             if(setWeapon.Value == 4)      { AddCommandoBodyCommandoTrooperEliteSkinDefinition_MPSWFSkin(); }
-            if(setWeapon.Value == 4 && setThing.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_MPSWFSkin(); }
+            if(setWeapon.Value == 4 && setBonusSkin.Value == 1) { AddCommandoBodyCommandoTrooperEliteSkinDefinition_Bonus_MPSWFSkin(); }
             // Undo must come after every Add call. If it ran earlier, a SkinDef created after it
             // would run its real Awake while still empty.
             hook.Undo();

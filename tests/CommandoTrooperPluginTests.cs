@@ -55,11 +55,11 @@ namespace CommandoTrooper.Tests
             string written = File.ReadAllText(configPath);
             Assert.Matches(@"\[Set Weapon\][^\[]*Pick a Weapon = 1", written);
             Assert.Matches(@"\[thing\][^\[]*does a thing = 0", written);
-            Assert.Equal((1, 0), (CommandoTrooperPlugin.setWeapon.Value, CommandoTrooperPlugin.setThing.Value));
+            Assert.Equal((1, 0), (CommandoTrooperPlugin.setWeapon.Value, CommandoTrooperPlugin.setBonusSkin.Value));
 
             File.WriteAllText(configPath, written.Replace("Pick a Weapon = 1", "Pick a Weapon = 3").Replace("does a thing = 0", "does a thing = 1"));
             StartGameAndPlugin();
-            Assert.Equal((3, 1), (CommandoTrooperPlugin.setWeapon.Value, CommandoTrooperPlugin.setThing.Value));
+            Assert.Equal((3, 1), (CommandoTrooperPlugin.setWeapon.Value, CommandoTrooperPlugin.setBonusSkin.Value));
         }
 
         [Fact]
